@@ -313,7 +313,7 @@ namespace KSlClaprBD
 
         /// <summary>
         /// The input is cached before the call, so even a failed login becomes the data that
-        /// InicializaServer replays. A timeout is not thrown: it returns 0 with p_data_out set to 0
+        /// InicializaServer replays. A timeout is not thrown: it returns -1 with p_data_out set to 0
         /// and the timeout text in p_txtError. A non-array input fails the cast inside the try and
         /// comes back as a COMException.
         /// </summary>
@@ -348,7 +348,7 @@ namespace KSlClaprBD
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return -1;
             }
             catch (System.Exception exc)
             {
@@ -562,12 +562,16 @@ namespace KSlClaprBD
         
         /// <summary>
         /// This must be called before any other member, because until then com is null. It replaces
-        /// the channel every time and is also used by the reconnect path.
+        /// the channel every time, aborting the previous one, and is also used by the reconnect path.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IClaprService>(valueA, valueB).Channel;
         }
 
