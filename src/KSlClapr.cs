@@ -482,9 +482,7 @@ namespace KSlClaprBD
             try
             {
                 Object[] ls_DataIn = (Object[])pDataIN;
-                int returnValue = com.GenerarRMT(ls_DataIn);
-
-                return returnValue;
+                return com.GenerarRMT(ls_DataIn);
             }
             catch (FaultException e)
             {
