@@ -573,7 +573,7 @@ namespace KSlClaprBD
             com = new ServiceWrapper<IClaprService>(valueA, valueB).Channel;
         }
 
-        void OnChannelFaulted(object unused1, EventArgs unused2)
+        void OnChannelFaulted(object sender, EventArgs e)
         {
         }
 
